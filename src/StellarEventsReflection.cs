@@ -7,10 +7,10 @@ using pbr = global::Google.Protobuf.Reflection;
 using scg = global::System.Collections.Generic;
 namespace ZalmeNo.Internal.Proto.Stellar {
 
-  /// <summary>Holder for reflection information generated from StellarEvents.proto</summary>
+  /// <summary>Holder for reflection information generated from Stellar_events.proto</summary>
   public static partial class StellarEventsReflection {
     #region Descriptor
-    /// <summary>File descriptor for StellarEvents.proto</summary>
+    /// <summary>File descriptor for Stellar_events.proto</summary>
     public static pbr::FileDescriptor Descriptor {
       // Reading this property forces the static constructor to run first, so callers never see the
       // field unset. Any failure while building the descriptor comes back as a
